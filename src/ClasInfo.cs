@@ -154,7 +154,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 				}
 				else
 				{
-					if(LogEvent.objecctInfo.isOn)
+					if(LogEvent.objecctInfo.IsOn)
 					{
 						Log.LogWarning(LogEvent.objecctInfo, "Invalid Object info : "+value+"\t Resetting to ALL");
 					}

@@ -24,7 +24,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
                 {
                     ArrayList list = new ArrayList();
 
-                    Stream stream = NativeUtilities.Resources.GetManifestResourceStream(
+                    Stream stream = Utilities.NativeUtilities.Resources.GetManifestResourceStream(
                         Assembly.GetExecutingAssembly(), "AdditionalInterfaces.xml");
                     XmlTextReader reader = new XmlTextReader(stream);
                     reader.WhitespaceHandling = WhitespaceHandling.None;
