@@ -772,7 +772,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
             }
             else
             {
-                if (eventInt.Length > 0)
+                if (eventInt != null && eventInt.Length > 0)
                 {
                     // ComSourceInterfaces attribute is optional if the managed COM-callable
                     //  class implements or derives from [ComVisibleAttribute(true)] 
