@@ -13,7 +13,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
 		///<summary>
 		/// The wrapped .NET object
 		///</summary>
-		public object PureDotnetObject
+		public virtual object PureDotnetObject
 		{
 			get
 			{

@@ -1,6 +1,10 @@
 using System;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
+using Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil;
+using Zentevik.EvvaVex.Private.Base.Utilities.Logging;
 using Zentevik.EvvaVex.Private.Base.Utilities.Wrapper;
 
 namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
@@ -60,6 +64,36 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Framework
 			int helpContext;
 			provider.GetClassInfo().GetDocumentation(-1, out name, out docString, out helpContext, out helpFile);
 			return name;
+		}
+
+		///<summary>
+		/// Called by the constructor of a co-creatable wrapper: true when no frame of the product's own code
+		/// called that constructor, i.e. when COM activates the class
+		///</summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static bool callContextIsExternalCOMActivation()
+		{
+			//Frame 0 is this method, frame 1 the wrapper's constructor
+			StackTrace trace = new StackTrace(2, false);
+			for (int index = 0; index < trace.FrameCount; index++)
+			{
+				System.Reflection.MethodBase method = trace.GetFrame(index).GetMethod();
+				if (method != null && method.DeclaringType != null && method.DeclaringType.FullName.StartsWith("Zentevik.EvvaVex."))
+					return false;
+			}
+			return true;
+		}
+
+		///<summary>
+		/// Logs an error that the constructor of a wrapper met, and returns the exception it throws
+		///</summary>
+		public static Exception LogUnexpectedError(Exception e, bool isNonRecoverable)
+		{
+			if (isNonRecoverable)
+				Log.LogNonRecoverableError(LogEvent.wrapperGenerator, "Unexpected error while creating the wrapper", e);
+			else
+				Log.LogFailed(LogEvent.wrapperGenerator, "Unexpected error while creating the wrapper", e);
+			return e;
 		}
 	}
 }
