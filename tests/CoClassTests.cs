@@ -12,6 +12,18 @@ using Zentevik.EvvaVex.Private.Interfaces.Base.Com2Dotnet;
 
 namespace Com2Dotnet.WrapperUtil.Tests
 {
+	///<summary>
+	/// The classes of ObjectInfo.xml, of their own: the wrapper cache is keyed by the type's name, so a type that
+	/// GetWrapperFor wrapped before would not be generated as a co-creatable class
+	///</summary>
+	public class CoCreatedList : ArrayList
+	{
+	}
+
+	public class SingletonList : ArrayList
+	{
+	}
+
 	[Collection("Generator")]
 	public class CoClassTests
 	{
@@ -55,7 +67,7 @@ namespace Com2Dotnet.WrapperUtil.Tests
 		{
 			List<ClassInfo> classes = ReadObjectInfo();
 
-			Assert.Equal(new[] { "WrapperUtilTests.NotifyingList", "WrapperUtilTests.SingletonList" }, classes.ConvertAll(info => info.ProgID));
+			Assert.Equal(new[] { "WrapperUtilTests.CoCreatedList", "WrapperUtilTests.SingletonList" }, classes.ConvertAll(info => info.ProgID));
 			Assert.True(classes[1].NeedSingletonClass);
 		}
 
@@ -70,7 +82,7 @@ namespace Com2Dotnet.WrapperUtil.Tests
 			ComBaseWrapper second = (ComBaseWrapper)Activator.CreateInstance(singleton);
 
 			((IOrderedCollection)created).Add("a");
-			Assert.Equal(new object[] { "a" }, ((NotifyingList)created.PureDotnetObject).ToArray());
+			Assert.Equal(new object[] { "a" }, ((CoCreatedList)created.PureDotnetObject).ToArray());
 			Assert.Same(first, second);
 			Assert.Equal(new object[] { "b" }, ((ArrayList)second.PureDotnetObject).ToArray());
 		}
