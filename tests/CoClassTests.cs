@@ -68,6 +68,7 @@ namespace Com2Dotnet.WrapperUtil.Tests
 			List<ClassInfo> classes = ReadObjectInfo();
 
 			Assert.Equal(new[] { "WrapperUtilTests.CoCreatedList", "WrapperUtilTests.SingletonList" }, classes.ConvertAll(info => info.ProgID));
+			Assert.False(classes[0].NeedSingletonClass);
 			Assert.True(classes[1].NeedSingletonClass);
 		}
 

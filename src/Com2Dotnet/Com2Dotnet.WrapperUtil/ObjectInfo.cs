@@ -224,18 +224,18 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
                                         analyzer.ProgID = progid;
                                         analyzer.AppIDDescription = appiddesc;
                                         analyzer.CLSID = clsid;
+                                    }
 
-                                        isCoCreatableClass = false;
-                                        isSingleTon = false;
-                                        clsid = null;
-                                        appid = null;
-                                        appiddesc = null;
-                                        progid = null;
-                                        nameSpace = null;
-                                        assemblyPath = null;
-                                        typeName = null;
-                                        objectContext = null;
-                                    }                                    
+                                    isCoCreatableClass = false;
+                                    isSingleTon = false;
+                                    clsid = null;
+                                    appid = null;
+                                    appiddesc = null;
+                                    progid = null;
+                                    nameSpace = null;
+                                    assemblyPath = null;
+                                    typeName = null;
+                                    objectContext = null;
                                     
 									break;
 
