@@ -56,8 +56,6 @@ namespace Com2Dotnet.Example
 				return 2;
 			}
 
-			//First, as the wrapper cache is keyed by the .NET type's name: a type that GetWrapperFor has
-			//wrapped in this process would not be generated again as a co-creatable class
 			IEnumerator objects = new ObjectInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ObjectInfo.xml")).Objects;
 			while (objects.MoveNext())
 			{

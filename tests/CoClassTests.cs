@@ -13,8 +13,7 @@ using Zentevik.EvvaVex.Private.Interfaces.Base.Com2Dotnet;
 namespace Com2Dotnet.WrapperUtil.Tests
 {
 	///<summary>
-	/// The classes of ObjectInfo.xml, of their own: the wrapper cache is keyed by the type's name, so a type that
-	/// GetWrapperFor wrapped before would not be generated as a co-creatable class
+	/// The classes of ObjectInfo.xml
 	///</summary>
 	public class CoCreatedList : ArrayList
 	{
@@ -48,6 +47,8 @@ namespace Com2Dotnet.WrapperUtil.Tests
 		[Fact]
 		public void EachEntryGetsAComVisibleClassInADllOfItsOwn()
 		{
+			//A type that GetWrapperFor has wrapped is still generated as a co-creatable class
+			new WrapperFactory().GetWrapperFor(new CoCreatedList(), null);
 			foreach (ClassInfo info in ReadObjectInfo())
 			{
 				Type type = Generate(info);

@@ -173,7 +173,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
                 nameSpaceClassName = sourceClass.NameForAlias;
                 lock (loadedTypes)
                 {
-                    if (!loadedTypes.TryGetValue(nameSpaceClassName, out objectFromName))
+                    if (sourceClass.NeedCoCreateClass || !loadedTypes.TryGetValue(nameSpaceClassName, out objectFromName))
                     {
                         StringBuilder tempString = new StringBuilder();
                         tempString.Append(sourceClass.GeneratedType);
