@@ -3,6 +3,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using Zentevik.EvvaVex.Pkg.Interfaces.Utilities;
+using Zentevik.EvvaVex.Private.Base.Utilities;
 using Zentevik.EvvaVex.Private.Interfaces.Base.Com2Dotnet;
 #endregion
 
@@ -11,9 +12,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Snippet.DotNetWrapper.Utiliti
 	///<summary>
 	/// IOrderedCollectionEvents over the IOrderedCollectionNotify connection point of the wrapped COM object
 	///</summary>
-	public class IOrderedCollectionEventsImpl : Zentevik.EvvaVex.Private.Base.Utilities.PureDotnetBaseWrapper, IOrderedCollectionEvents
+	public class IOrderedCollectionEventsImpl : PureDotnetBaseWrapper, IOrderedCollectionEvents
 	{
 		#region AdditionalClass - Changed, advised on the COM object's connection point for IOrderedCollectionNotify
+		#region ChangedSink - the sink that the COM object calls
 		///<summary>
 		/// The sink that the COM object calls; it raises Changed
 		///</summary>
@@ -30,6 +32,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Snippet.DotNetWrapper.Utiliti
 					handlers();
 			}
 		}
+		#endregion
 
 		ChangedSink changedSink;
 		IConnectionPoint changedPoint;

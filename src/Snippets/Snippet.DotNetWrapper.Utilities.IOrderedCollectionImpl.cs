@@ -1,6 +1,7 @@
 #region Required namespace - the using lines of the wrapper
 using System;
 using System.Collections;
+using Zentevik.EvvaVex.Private.Base.Utilities;
 using Zentevik.EvvaVex.Private.Interfaces.Base.Com2Dotnet;
 #endregion
 
@@ -9,7 +10,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.Snippet.DotNetWrapper.Utiliti
 	///<summary>
 	/// IList over the IOrderedCollection of the wrapped COM object
 	///</summary>
-	public class IOrderedCollectionImpl : Zentevik.EvvaVex.Private.Base.Utilities.PureDotnetBaseWrapper, IList
+	public class IOrderedCollectionImpl : PureDotnetBaseWrapper, IList
 	{
 		#region AdditionalCode - IList members
 		IOrderedCollection Collection

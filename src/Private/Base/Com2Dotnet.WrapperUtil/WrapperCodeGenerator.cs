@@ -677,7 +677,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
                         {
                             readLine = readLine.Substring(0, readLine.IndexOf("//"));
                         }
-                        namespaceDef.Imports.Add(new CodeNamespaceImport(readLine));
+                        namespaceDef.Imports.Add(new CodeNamespaceImport(readLine.Trim()));
                     }
                     readLine = streamIn.ReadLine();
                 }
@@ -839,6 +839,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
                 if (-1 != readLine.IndexOf("#endregion"))
                 {
                     regionStart--;
+                }
+                else if (-1 != readLine.IndexOf("#region"))
+                {
+                    regionStart++;
                 }
                 while (regionStart > 0)
                 {
