@@ -709,9 +709,9 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 								}
 							}
 							else if(
-								itsName.EndsWith("ibyteoutputstream") ||
-								itsName.EndsWith("ibyteinputstream") ||
-								itsName.IndexOf("ipkg") == -1)
+								itsName.EndsWith("IByteOutputStream") ||
+								itsName.EndsWith("IByteInputStream") ||
+								itsName.IndexOf("Ipkg") == -1)
 							{
 								if(!neededInterfaces.Contains(itsName))
 								{
