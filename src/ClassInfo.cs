@@ -148,7 +148,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 		{
 			set
 			{
-				if ( value != null && (Context) ContextMap.Map[value] != null )
+				if ( value != null && ContextMap.Map[value] != null )
 				{
 					objectContext = value;
 				}
@@ -495,7 +495,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 
 			for(int i =0; i < total;i++)
 			{
-				InterfaceInfo interfaceInfo = (InterfaceInfo) InterfaceMap.Map[innerInterfaces[i]];
+				InterfaceInfo interfaceInfo = InterfaceMap.Map[innerInterfaces[i]];
 				
 				if(interfaceInfo != null)
 				{
@@ -536,7 +536,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 			for(int index = 0; index < listOfInterface.Length;index++)
 			{
 				string listInterface = listOfInterface[index];
-				InterfaceInfo getInterface = (InterfaceInfo)InterfaceMap.Map[listInterface];
+				InterfaceInfo getInterface = InterfaceMap.Map[listInterface];
 				
 				if(getInterface != null 
 					&& getInterface.InterfaceType != null)
@@ -551,7 +551,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 
 						if(cPC != null)
 						{
-							ArrayList sourceList = (ArrayList)EventSourceSinkMap.Map[getInterface.Name];
+							ArrayList sourceList = EventSourceSinkMap.Map[getInterface.Name];
 							if(sourceList != null)
 							{
 								for(int sourceIndex = 0; sourceIndex < sourceList.Count; sourceIndex++)
@@ -600,7 +600,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 			
 			if(isComType && innerObject != null)
 			{
-				Context context = (Context)ContextMap.Map[objectContext];
+				Context context = ContextMap.Map[objectContext];
 
 				//Check to see what are the interfaces supported by the COM object
 				//All the interfaces in the MInterface list will be supported
@@ -632,7 +632,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 					string name = item.Name;
 
 					//We need only interfaces that are defined by us
-					InterfaceInfo interfaceInfo = (InterfaceInfo)InterfaceMap.Map[name];
+					InterfaceInfo interfaceInfo = InterfaceMap.Map[name];
 
 					if(interfaceInfo != null)
 					{
@@ -642,7 +642,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 						{
 							if(EventSourceSinkMap.Map.ContainsEventIface(itsName))
 							{
-								ArrayList neededSources = (ArrayList)EventSourceSinkMap.Map[itsName];
+								ArrayList neededSources = EventSourceSinkMap.Map[itsName];
 								for(int index = 0; neededSources != null && index < neededSources.Count;index++)
 								{
 									string source = neededSources[index] as string;
@@ -689,7 +689,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 				{
 					for(int i =0; i < count ; i++)
 					{
-						InterfaceInfo interfaceInfo = (InterfaceInfo)InterfaceMap.Map[additionalInterfaces[i]];
+						InterfaceInfo interfaceInfo = InterfaceMap.Map[additionalInterfaces[i]];
 
 						if(interfaceInfo != null )
 						{
@@ -699,7 +699,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 							{
 								if(EventSourceSinkMap.Map.ContainsEventIface(itsName))
 								{
-									ArrayList neededSources = (ArrayList) EventSourceSinkMap.Map[itsName];
+									ArrayList neededSources = EventSourceSinkMap.Map[itsName];
 									for(int index = 0; neededSources != null && index < neededSources.Count;index++)
 									{
 										string source = neededSources[index] as string;
