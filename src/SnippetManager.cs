@@ -35,10 +35,9 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
             string[] splitStr = ifaceFullName.Split('.');            
             int splitStrlength = splitStr.Length;
 
-            bool adjustment;
-            adjustment = (splitStr[splitStrlength - 1] == "IByteInputStream") ||
-                         (splitStr[splitStrlength - 1] == "IByteOutputStream") ||
-                         (splitStr[splitStrlength - 1] == "IDICOMROIDToFileName");
+            bool adjustment = (splitStr[splitStrlength - 1] == "IByteInputStream") ||
+                              (splitStr[splitStrlength - 1] == "IByteOutputStream") ||
+                              (splitStr[splitStrlength - 1] == "IDICOMROIDToFileName");
 
             if (splitStr[2] == "Private" && !adjustment)
             {

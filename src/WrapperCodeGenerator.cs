@@ -365,7 +365,6 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
         static Type[] noArgs = new Type[0];
         private CreateObjectInstance GetInstanceCreator(Type classType)
         {
-            CreateObjectInstance creationDelegate = null;
             DynamicMethod createObjectMethod = new DynamicMethod("DynamicCreateInstance" + classType.FullName,
                 typeof(object), null, classType, true);
             ConstructorInfo constructorInfo = classType.GetConstructor(noArgs);
@@ -377,11 +376,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
             ILGenerator il = createObjectMethod.GetILGenerator();
             il.Emit(OpCodes.Newobj, constructorInfo);
             il.Emit(OpCodes.Ret);
-            creationDelegate =
-                (CreateObjectInstance)createObjectMethod.CreateDelegate(typeof(CreateObjectInstance));
-            return creationDelegate;
-
-
+            return (CreateObjectInstance)createObjectMethod.CreateDelegate(typeof(CreateObjectInstance));
         }
 
         static bool forceInInstall = Zentevik.EvvaVex.Private.Base.Utilities.BootStrapping.Wall.RootGetBoolean("FroceDllsToInstallDir", false);
@@ -420,8 +415,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
             ccUnit.Namespaces.Add(namespaceDef);
 
             CompilerParameters cp = new CompilerParameters();
-            bool generateTemporaryDlls = false;
-            cp.GenerateInMemory = generateTemporaryDlls;
+            cp.GenerateInMemory = false;
 
             // Path for the temporary files:
             String destinationDir = wrapperDir + "\\" + subDir;
@@ -688,11 +682,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
         private void AddInterfaceDefs()
         {
             //Add Required Interfaces
-            string [] reqInterfaces;
-            if (sourceClass.RequiredInterfaces is string[])
-                reqInterfaces = (string[])(sourceClass.RequiredInterfaces);
-            else
-                reqInterfaces = null;
+            string[] reqInterfaces = sourceClass.RequiredInterfaces as string[];
 
             if (null != reqInterfaces)
             {
@@ -747,9 +737,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
         }
         private void AddEventDelegation()
         {
-            string[] eventInt;
-
-            eventInt = sourceClass.EventInterfaces as string[];
+            string[] eventInt = sourceClass.EventInterfaces as string[];
 
             if (sourceClass.IsComObject)
             {
@@ -791,10 +779,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 
                             if (reqInterfaceInfo != null)
                             {
-                                Type t = reqInterfaceInfo.InterfaceType;
-
-                                string interfaceAssemblyQualifiedName = t.AssemblyQualifiedName;
-                                tempString.Append(interfaceAssemblyQualifiedName);
+                                tempString.Append(reqInterfaceInfo.InterfaceType.AssemblyQualifiedName);
                                 tempString.Append("\\0");
 
                                 AddRequiredImports(reqInterfaceInfo.InterfaceType, "Required namespace");
