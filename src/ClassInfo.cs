@@ -536,12 +536,12 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 			for(int index = 0; index < listOfInterface.Length;index++)
 			{
 				string listInterface = listOfInterface[index];
-				InterfaceInfo getInterface = InterfaceMap.Map[listInterface];
+				InterfaceInfo interfaceInfo = InterfaceMap.Map[listInterface];
 				
-				if(getInterface != null 
-					&& getInterface.InterfaceType != null)
+				if(interfaceInfo != null 
+					&& interfaceInfo.InterfaceType != null)
 				{
-					if(getInterface.IsEventInterface)
+					if(interfaceInfo.IsEventInterface)
 					{
 						if(couldBecPC)
 						{
@@ -551,7 +551,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 
 						if(cPC != null)
 						{
-							ArrayList sourceList = EventSourceSinkMap.Map[getInterface.Name];
+							ArrayList sourceList = EventSourceSinkMap.Map[interfaceInfo.Name];
 							if(sourceList != null)
 							{
 								for(int sourceIndex = 0; sourceIndex < sourceList.Count; sourceIndex++)
@@ -566,9 +566,9 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 									{}
 									if(point != null)
 									{
-										if(!eventInterfaceList.Contains(getInterface.Name))
+										if(!eventInterfaceList.Contains(interfaceInfo.Name))
 										{
-											eventInterfaceList.Add(getInterface.Name);
+											eventInterfaceList.Add(interfaceInfo.Name);
 											point = null;
 										}
 									}
@@ -578,7 +578,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 					}
 					else
 					{
-						Type interfaceType = getInterface.InterfaceType;
+						Type interfaceType = interfaceInfo.InterfaceType;
 
 						if(interfaceType != null && ComUtils.SupportsInterface(innerObject, interfaceType.GUID) )
 						{

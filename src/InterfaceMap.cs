@@ -57,11 +57,11 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 			reader.WhitespaceHandling = WhitespaceHandling.None;
 
 			//Temporary collections for holding the related items
-			ArrayList interfacesList = null;
 			ArrayList dotnetInterfaceList = null;
+			ArrayList comInterfaceList = null;
 
 			ArrayList relatedDotnetInterfacesList = null;
-			ArrayList relatedInterfacesList = null;
+			ArrayList relatedComInterfacesList = null;
 			InterfaceInfo info = null;
 			bool isComInterface = false; 
 
@@ -81,10 +81,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 						switch(reader.Name)
 						{
 							case "Entry":
-								interfacesList = new ArrayList();
-								relatedDotnetInterfacesList = new ArrayList();
-								relatedInterfacesList = new ArrayList();
 								dotnetInterfaceList = new ArrayList();
+								relatedDotnetInterfacesList = new ArrayList();
+								relatedComInterfacesList = new ArrayList();
+								comInterfaceList = new ArrayList();
 								isComInterface = false;
 								break;
 							case "IDLInterface":
@@ -140,7 +140,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 						info.Name = reader.Value.Trim("\r\n ".ToCharArray());
 						if(isComInterface)
 						{
-							relatedInterfacesList.Add(info.Name);
+							relatedComInterfacesList.Add(info.Name);
 						}
 						else
 						{
@@ -152,10 +152,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 						switch(reader.Name)
 						{
 							case "Entry":
-								for(int index = 0; index < interfacesList.Count;index++)
+								for(int index = 0; index < dotnetInterfaceList.Count;index++)
 								{
-									InterfaceInfo iinfo = interfacesList[index] as InterfaceInfo;
-									string[] relatedInterfaceArray = relatedInterfacesList.ToArray(typeof(string)) as string[];
+									InterfaceInfo iinfo = dotnetInterfaceList[index] as InterfaceInfo;
+									string[] relatedInterfaceArray = relatedComInterfacesList.ToArray(typeof(string)) as string[];
 									iinfo.RelatedInterfaces = relatedInterfaceArray;
 
 									if(iinfo.Name != null && !interfaces.Contains(iinfo.Name))
@@ -180,9 +180,9 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 										}
 									}
 								}
-								for(int index =0; index < dotnetInterfaceList.Count; index++)
+								for(int index =0; index < comInterfaceList.Count; index++)
 								{
-									InterfaceInfo iinfo = dotnetInterfaceList[index] as InterfaceInfo;
+									InterfaceInfo iinfo = comInterfaceList[index] as InterfaceInfo;
 									string[] relatedInterfaceArray = relatedDotnetInterfacesList.ToArray(typeof(string)) as string[];
 									iinfo.RelatedInterfaces = relatedInterfaceArray;
 
@@ -213,9 +213,9 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 							case "IDLInterface":
 							case "DotNetInterface":
 								if(isComInterface)
-									dotnetInterfaceList.Add(info);
+									comInterfaceList.Add(info);
 								else
-									interfacesList.Add(info);
+									dotnetInterfaceList.Add(info);
 
 								isComInterface = false;
 								break;

@@ -66,11 +66,11 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 
         private static void CreateOrOpenExistingMutex()
         {
-            bool failedToCreateGlobalMutex = false;
+            bool createdNew = false;
 
             try
             {
-                // this works well if the permission to create object >; get full control on the mutex
+                // this works well if the current account has full control on the mutex
                 mutexForWrapper = Mutex.OpenExisting(mutexName,
                     MutexRights.Synchronize | MutexRights.Modify);
             }
@@ -111,7 +111,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
                                           AccessControlType.Allow);
                 mutexSecurity.AddAccessRule(rule);
                 mutexForWrapper =
-                    new Mutex(false, mutexName, out failedToCreateGlobalMutex, mutexSecurity);
+                    new Mutex(false, mutexName, out createdNew, mutexSecurity);
             }
             catch (Exception)
             {
@@ -273,14 +273,14 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
                 {
                     StringBuilder tempString = new StringBuilder();
                     Assembly baseAssembly = AssemblyUtil.Load("Zentevik.EvvaVex.Private.Base.Com2Dotnet.Snippet.dll");
-                    AssemblyName[] allAss = baseAssembly.GetReferencedAssemblies();
-                    foreach (AssemblyName ma in allAss)
+                    AssemblyName[] referencedAssemblies = baseAssembly.GetReferencedAssemblies();
+                    foreach (AssemblyName referencedName in referencedAssemblies)
                     {
-                        if (ma.Name.StartsWith("Zentevik.EvvaVex"))
+                        if (referencedName.Name.StartsWith("Zentevik.EvvaVex"))
                         {
-                            Assembly ag = Assembly.Load(ma);
+                            Assembly referencedAssembly = Assembly.Load(referencedName);
                             tempString.Append("\"");
-                            tempString.Append(ag.Location);
+                            tempString.Append(referencedAssembly.Location);
                             tempString.Append("\";");
                         }
                     }
@@ -483,8 +483,8 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
             foreach (String fileToDelete in cp.TempFiles)
             {
                 string tempFileExtension = Path.GetExtension(fileToDelete);
-                bool deleteFile = keepFilesCopy && (tempFileExtension == ".cs" || tempFileExtension == ".pdb");
-                if (!deleteFile) try
+                bool keepFile = keepFilesCopy && (tempFileExtension == ".cs" || tempFileExtension == ".pdb");
+                if (!keepFile) try
                     {
                         File.Delete(fileToDelete);
                     }
@@ -717,19 +717,19 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
                         // Snippets for the other implemented interfaces must be added here.
                         if (requiredInterfaceType.Name.EndsWith("IByteOutputStream"))
                         {
-                            Type tempt = InterfaceMap.Map["IByteInputStream"].InterfaceType;
-                            classDef.BaseTypes.Add("\n        " + tempt.Name);
+                            Type otherStreamType = InterfaceMap.Map["IByteInputStream"].InterfaceType;
+                            classDef.BaseTypes.Add("\n        " + otherStreamType.Name);
 
-                            AddRequiredImports(tempt, "Required namespace");
-                            AddInterfaceCode(tempt, "AdditionalClass");
+                            AddRequiredImports(otherStreamType, "Required namespace");
+                            AddInterfaceCode(otherStreamType, "AdditionalClass");
                         }
                         else if (requiredInterfaceType.Name.EndsWith("IByteInputStream"))
                         {
-                            Type tempt = InterfaceMap.Map["IByteOutputStream"].InterfaceType;
-                            classDef.BaseTypes.Add("\n        " + tempt.Name);
+                            Type otherStreamType = InterfaceMap.Map["IByteOutputStream"].InterfaceType;
+                            classDef.BaseTypes.Add("\n        " + otherStreamType.Name);
 
-                            AddRequiredImports(tempt, "Required namespace");
-                            AddInterfaceCode(tempt, "AdditionalClass");
+                            AddRequiredImports(otherStreamType, "Required namespace");
+                            AddInterfaceCode(otherStreamType, "AdditionalClass");
                         }
                     }
                 }
