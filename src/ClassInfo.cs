@@ -77,17 +77,17 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 		///<summary>
 		///Constructor that takes the instance as the only parameter
 		///</summary>
-		///<param name="inputInstnce">The instance to be processed</param>
-		public ClassInfo(Object inputInstnce)
+		///<param name="inputInstance">The instance to be processed</param>
+		public ClassInfo(Object inputInstance)
 		{
-			innerObject = inputInstnce;
+			innerObject = inputInstance;
 			
-			if(inputInstnce != null)
+			if(inputInstance != null)
 			{
-				if(inputInstnce is IComWrapper || Marshal.IsComObject(inputInstnce))
+				if(inputInstance is IComWrapper || Marshal.IsComObject(inputInstance))
 				{
 					isComType = true;
-					iUnknownPtr = GetIUnknownForObject(inputInstnce);
+					iUnknownPtr = GetIUnknownForObject(inputInstance);
 				}
 				else
 				{
@@ -98,7 +98,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 						//DotNet arrays need special handling
 						//because, dot net arrays can't be woven in
 						//to com interfaces that use safearrays
-						if(inputInstnce is System.Array)
+						if(inputInstance is System.Array)
 						{
 							//Map arrays to IList type, which is more general
 							innerInterfaces = new string[]{"IList"};
@@ -106,7 +106,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 						}
 						else
 						{
-							innerType = inputInstnce.GetType();
+							innerType = inputInstance.GetType();
 						}
 					}
 					catch(Exception)
@@ -154,9 +154,9 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 				}
 				else
 				{
-					if(LogEvent.objecctInfo.IsOn)
+					if(LogEvent.objectInfo.IsOn)
 					{
-						Log.LogWarning(LogEvent.objecctInfo, "Invalid Object info : "+value+"\t Resetting to ALL");
+						Log.LogWarning(LogEvent.objectInfo, "Invalid Object info : "+value+"\t Resetting to ALL");
 					}
 					objectContext = "ALL";
 				}
@@ -337,7 +337,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 		///If this is a .Net class then this list hold the user visible interfaces, not the actual
 		///inetrfaces.
 		///</summary>
-		private string[] InnerInterfces
+		private string[] InnerInterfaces
 		{
 			get
 			{
@@ -489,7 +489,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 				FindImplementedInterfaces();
 			}
 
-			int total = InnerInterfces.Length;
+			int total = InnerInterfaces.Length;
 			
 			ArrayList neededInterfaces = new ArrayList();
 

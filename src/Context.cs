@@ -11,9 +11,9 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 	{
 		string context;
 		ArrayList requiredInterfaces;
-		ArrayList optinalInterfaces;
+		ArrayList optionalInterfaces;
 		string[] requiredInterfacesArray;
-		string[] optinalInterfacesArray;
+		string[] optionalInterfacesArray;
 
 		internal Context()
 		{
@@ -31,7 +31,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 		{
 			get
 			{
-				return optinalInterfacesArray;
+				return optionalInterfacesArray;
 			}
 		}
 
@@ -46,11 +46,11 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 
 		public void AddToOptional(string interfaceName)
 		{
-			if(optinalInterfaces == null)
+			if(optionalInterfaces == null)
 			{
-				optinalInterfaces = new ArrayList();
+				optionalInterfaces = new ArrayList();
 			}
-			optinalInterfaces.Add(interfaceName);
+			optionalInterfaces.Add(interfaceName);
 		}
 
 		public string Name
@@ -67,10 +67,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 
 		public void WrapUp()
 		{
-			if(optinalInterfaces != null)
+			if(optionalInterfaces != null)
 			{
-				optinalInterfacesArray = (optinalInterfaces.ToArray(typeof(string)) as string[]);
-				optinalInterfaces = null;
+				optionalInterfacesArray = (optionalInterfaces.ToArray(typeof(string)) as string[]);
+				optionalInterfaces = null;
 			}
 			if(requiredInterfaces != null)
 			{

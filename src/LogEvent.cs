@@ -12,7 +12,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 		static internal BaseLogEvent unknown = new LogEvent().Init(OID,0,"UNKNOWN");
 		static internal BaseLogEvent wrapperGenerator = new LogEvent().Init(OID,1,"WRAPPER_GENERATOR");
 		static internal BaseLogEvent interfaceInfo = new LogEvent().Init(OID,2,"INTERFACE_INFO");
-		static internal BaseLogEvent objecctInfo = new LogEvent().Init(OID,3,"OBJECT_INFO");
+		static internal BaseLogEvent objectInfo = new LogEvent().Init(OID,3,"OBJECT_INFO");
 		static internal BaseLogEvent codeCompiler = new LogEvent().Init(OID,4,"CODE_COMPILER");
 	}
 }

@@ -39,7 +39,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 				}
 				catch(Exception e)
 				{
-					Log.LogFailed(LogEvent.objecctInfo, "Reading the Object Infomation file Failed", e);
+					Log.LogFailed(LogEvent.objectInfo, "Reading the Object Infomation file Failed", e);
 				}
 			}
 		}
