@@ -742,7 +742,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 		///<summary>
 		///ToString() to provide a user friendly class summary
 		///</summary>
-		public string ToString()
+		public override string ToString()
 		{
 			if(classdetails == null)
 			{

@@ -39,7 +39,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
                               (splitStr[splitStrlength - 1] == "IByteOutputStream") ||
                               (splitStr[splitStrlength - 1] == "IDICOMROIDToFileName");
 
-            if (splitStr[2] == "Private" && !adjustment)
+            if (splitStrlength > 2 && splitStr[2] == "Private" && !adjustment)
             {
                 snippetName.Append("ComWrapper");
                 

@@ -50,6 +50,13 @@ namespace Com2Dotnet.WrapperUtil.Tests
 			Assert.Equal("ALL", info.ObjectContext);
 			Assert.Equal(new[] { "IOrderedCollection" }, info.RequiredInterfaces);
 			Assert.False(info.IsComObject);
+			Assert.Contains("System.Collections.ArrayList", ((object)info).ToString());
+		}
+
+		[Fact]
+		public void AnInterfaceOfTwoNamePartsHasNoSnippet()
+		{
+			Assert.Null(SnippetManager.GetSnippetReader("System.IDisposable"));
 		}
 	}
 }
