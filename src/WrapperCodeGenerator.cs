@@ -47,15 +47,15 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
         /// This mutex is to make sure only one wrapper is being build at a given time.
         /// </summary>
         /// 
-        private const String mutexName = "MutexForCOMWrapper";
+        private const String mutexName = "Global\\MutexForCOMWrapper";
         private static string dllNames = null;
-        private static string wrapperDir;
+        private static string defaultWrapperDir;
         private static Mutex mutexForWrapper;
 
         static WrapperCodeGenerator() {
             CreateOrOpenExistingMutex();
-            wrapperDir = NativeConfiguration.GeneratedAssembliesPath;
-            Directory.CreateDirectory(wrapperDir);
+            defaultWrapperDir = NativeConfiguration.GeneratedAssembliesPath;
+            Directory.CreateDirectory(defaultWrapperDir);
         }
 
         ///
@@ -768,7 +768,6 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
                     // interfaces for a class.
                     CodeAttributeDeclaration cadEventInt = new CodeAttributeDeclaration("ComSourceInterfaces");
                     StringBuilder tempString = new StringBuilder();
-                    classDef.CustomAttributes.Add(cadEventInt);
                     //adds the code to add the event delegation
 
                     try
@@ -793,9 +792,10 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 
                         CodeAttributeArgument caaParamInt = new CodeAttributeArgument();
                         caaParamInt.Value = new CodeSnippetExpression(
-                            string.Format("{0}{1}{2}", '"', tempString.ToString().Trim("0\\+".ToCharArray()), '"'));
+                            string.Format("{0}{1}{2}", '"', tempString.ToString(0, Math.Max(0, tempString.Length - 2)), '"'));
 
                         cadEventInt.Arguments.Add(caaParamInt);
+                        classDef.CustomAttributes.Add(cadEventInt);
                     }
                     catch (Exception t)
                     {
@@ -872,6 +872,7 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
         private CodeTypeDeclaration classDef;
         private CodeNamespace namespaceDef;
         private static CodeDomProvider codeProvider = null;
+        private string wrapperDir = defaultWrapperDir;
         private string subDir; // to create the output in the sub dir output
 
     }

@@ -64,6 +64,18 @@ namespace Com2Dotnet.WrapperUtil.Tests
 		}
 
 		[Fact]
+		public void AGeneratorWithItsOwnFolderLeavesTheDefaultFolderToTheOthers()
+		{
+			ClassInfo info = ReadObjectInfo()[0];
+			new WrapperCodeGenerator(info, Path.Combine(GeneratedFolder.Path, "Own"), "CoClasses", false).GetWrapper();
+			new WrapperCodeGenerator(info).GetWrapper();
+
+			string name = info.TargetNamespace + "." + info.TargetClassName + ".dll";
+			Assert.True(File.Exists(Path.Combine(GeneratedFolder.Path, "Own", "CoClasses", name)));
+			Assert.True(File.Exists(Path.Combine(GeneratedFolder.Path, "DynamicWrappers", "COMWrapper", name)));
+		}
+
+		[Fact]
 		public void AnEntryWhoseTypeIsMissingIsSkipped()
 		{
 			List<ClassInfo> classes = ReadObjectInfo();
