@@ -49,207 +49,213 @@ namespace Zentevik.EvvaVex.Private.Base.Com2Dotnet.WrapperUtil
 		private void LoadObjectInfo(string resourceName)
 		{
             Stream stream = ResourceUtil.GetResourceAsStream(resourceName, Assembly.GetExecutingAssembly());
-			XmlTextReader xmlReader = new XmlTextReader(stream);
-			xmlReader.XmlResolver = null;
-			xmlReader.WhitespaceHandling = WhitespaceHandling.None;            
-			bool result = xmlReader.Read();
-			ClassInfo analyzer = null;
-            bool isCoCreatableClass = false;
-            bool isSingleTon = false;
-			string clsid = null;
-			string appid = null;
-			string appiddesc = null;
-			string progid = null;
-			string nameSpace = null;
-			string assemblyPath = null;
-			string typeName = null;
-            string objectContext = null;
+			try
+			{
+				XmlTextReader xmlReader = new XmlTextReader(stream);
+				xmlReader.XmlResolver = null;
+				xmlReader.WhitespaceHandling = WhitespaceHandling.None;            
+				bool result = xmlReader.Read();
+				ClassInfo analyzer = null;
+	            bool isCoCreatableClass = false;
+	            bool isSingleTon = false;
+				string clsid = null;
+				string appid = null;
+				string appiddesc = null;
+				string progid = null;
+				string nameSpace = null;
+				string assemblyPath = null;
+				string typeName = null;
+	            string objectContext = null;
 			
-			while(result)
-			{				
-				if (!xmlReader.IsEmptyElement) 
-				{					 	 
-					switch (xmlReader.NodeType) 
-					{
-						case XmlNodeType.Element:		 
+				while(result)
+				{				
+					if (!xmlReader.IsEmptyElement) 
+					{					 	 
+						switch (xmlReader.NodeType) 
+						{
+							case XmlNodeType.Element:		 
 							
-							switch (xmlReader.Name)
-							{
-								case "HideInterface":
+								switch (xmlReader.Name)
+								{
+									case "HideInterface":
 
-									break;
+										break;
 
-								case "InnerObject":
+									case "InnerObject":
 								
-									// Like progid, appid, object comtext any parameter can be specified
+										// Like progid, appid, object comtext any parameter can be specified
 
-									if (xmlReader.HasAttributes)
-									{
-										xmlReader.MoveToFirstAttribute();										
-										continue;
-									}										
-									break;				
+										if (xmlReader.HasAttributes)
+										{
+											xmlReader.MoveToFirstAttribute();										
+											continue;
+										}										
+										break;				
 													
-								case "ObjectInfo":
+									case "ObjectInfo":
 
-									analyzer = null;
+										analyzer = null;
 
-									if (xmlReader.HasAttributes)
-									{
-										xmlReader.MoveToFirstAttribute();
-										continue;
-									}										
-									break;
+										if (xmlReader.HasAttributes)
+										{
+											xmlReader.MoveToFirstAttribute();
+											continue;
+										}										
+										break;
 
-                                case "Object":
+	                                case "Object":
 
-                                    break;
-                                default:
+	                                    break;
+	                                default:
 
-                                    break;                            
-							}								
+	                                    break;                            
+								}								
                 
-							break;
+								break;
 
-						case XmlNodeType.Attribute:
+							case XmlNodeType.Attribute:
                     
-							switch (xmlReader.Name)
-							{
-                                case "IsCoCreatable":
+								switch (xmlReader.Name)
+								{
+	                                case "IsCoCreatable":
 
-                                    isCoCreatableClass = String.Compare(xmlReader.Value, "true", true, CultureInfo.InvariantCulture) == 0;                                   
-                                    break;
+	                                    isCoCreatableClass = String.Compare(xmlReader.Value, "true", true, CultureInfo.InvariantCulture) == 0;                                   
+	                                    break;
                                 
-                                case "IsSingleTon":
+	                                case "IsSingleTon":
 
-                                    isSingleTon = String.Compare(xmlReader.Value, "true", true, CultureInfo.InvariantCulture) == 0;
-                                    break;
+	                                    isSingleTon = String.Compare(xmlReader.Value, "true", true, CultureInfo.InvariantCulture) == 0;
+	                                    break;
 
-                                case "CLSID":
+	                                case "CLSID":
 
-                                    clsid = xmlReader.Value.Trim("\r\n ".ToCharArray());
-                                    break;
+	                                    clsid = xmlReader.Value.Trim("\r\n ".ToCharArray());
+	                                    break;
 
-                                case "AppID":
+	                                case "AppID":
 
-                                    appid = xmlReader.Value.Trim("\r\n ".ToCharArray());
-                                    break;
+	                                    appid = xmlReader.Value.Trim("\r\n ".ToCharArray());
+	                                    break;
 
-                                case "AppIDDesc":
+	                                case "AppIDDesc":
 
-                                    appiddesc = xmlReader.Value.Trim("\r\n ".ToCharArray());
-                                    break;
+	                                    appiddesc = xmlReader.Value.Trim("\r\n ".ToCharArray());
+	                                    break;
 
-                                case "ProgID":
+	                                case "ProgID":
 
-                                    progid = xmlReader.Value.Trim("\r\n ".ToCharArray());                                    
-                                    Log.LogInfo(LogEvent.unknown, "Read ProgID: " + progid);
-                                    break;
+	                                    progid = xmlReader.Value.Trim("\r\n ".ToCharArray());                                    
+	                                    Log.LogInfo(LogEvent.unknown, "Read ProgID: " + progid);
+	                                    break;
 
-                                case "NameSpace":
+	                                case "NameSpace":
 
-                                    nameSpace = xmlReader.Value.Trim("\r\n ".ToCharArray());
-                                    break;
+	                                    nameSpace = xmlReader.Value.Trim("\r\n ".ToCharArray());
+	                                    break;
 
-                                case "Assembly":
+	                                case "Assembly":
 
-                                    assemblyPath = xmlReader.Value.Trim("\r\n ".ToCharArray());
-                                    break;
+	                                    assemblyPath = xmlReader.Value.Trim("\r\n ".ToCharArray());
+	                                    break;
 
-                                case "ObjectContext":
+	                                case "ObjectContext":
 
-                                    objectContext = xmlReader.Value.Trim("\r\n ".ToCharArray());
-                                    break;								
-							}
+	                                    objectContext = xmlReader.Value.Trim("\r\n ".ToCharArray());
+	                                    break;								
+								}
                     
-							if (xmlReader.MoveToNextAttribute())
-							{
-								continue;
-							}
+								if (xmlReader.MoveToNextAttribute())
+								{
+									continue;
+								}
 					
-							break;
+								break;
 
-						case XmlNodeType.Text:
+							case XmlNodeType.Text:
 
-							typeName = xmlReader.Value.Trim("\r\n ".ToCharArray());                            
-							break;
+								typeName = xmlReader.Value.Trim("\r\n ".ToCharArray());                            
+								break;
 
-						case XmlNodeType.EndElement:                
+							case XmlNodeType.EndElement:                
                 
-							switch (xmlReader.Name)
-							{							
-								case "HideInterface":
-								case "InnerObject":
+								switch (xmlReader.Name)
+								{							
+									case "HideInterface":
+									case "InnerObject":
 
-									break;
+										break;
 							
-								case "ObjectInfo":
-									Type type = null;
-									Assembly assembly = null;
+									case "ObjectInfo":
+										Type type = null;
+										Assembly assembly = null;
 
-									try
-									{
-                                        if (assemblyPath != null && assemblyPath.Length > 0)
-                                        {
-                                            assembly = Assembly.LoadFrom(assemblyPath);
-                                            type = assembly.GetType(nameSpace + "." + typeName);
-                                        }
-                                        else
-                                            // Without the file name, load from the current context
+										try
+										{
+	                                        if (assemblyPath != null && assemblyPath.Length > 0)
+	                                        {
+	                                            assembly = Assembly.LoadFrom(assemblyPath);
+	                                            type = assembly.GetType(nameSpace + "." + typeName);
+	                                        }
+	                                        else
+	                                            // Without the file name, load from the current context
 
-                                            type = AssemblyUtil.GetType(nameSpace + "." + typeName);
-									}
-									catch (Exception e)
-									{
-										Log.LogInfoAlways(LogEvent.wrapperGenerator, "Error occured while reading " + resourceName , e);
-                                        assembly = null;
-									}
+	                                            type = AssemblyUtil.GetType(nameSpace + "." + typeName);
+										}
+										catch (Exception e)
+										{
+											Log.LogInfoAlways(LogEvent.wrapperGenerator, "Error occured while reading " + resourceName , e);
+	                                        assembly = null;
+										}
 
-                                    if (type == null)
-                                    {
-                                        Log.LogNonRecoverableError(LogEvent.wrapperGenerator, "Cound not find assembly " + assemblyPath + " skipping the wrapper generation for object :" + typeName);                                        
-                                    }
-                                    else
-                                    {
-                                        // Analyse the class
+	                                    if (type == null)
+	                                    {
+	                                        Log.LogNonRecoverableError(LogEvent.wrapperGenerator, "Cound not find assembly " + assemblyPath + " skipping the wrapper generation for object :" + typeName);                                        
+	                                    }
+	                                    else
+	                                    {
+	                                        // Analyse the class
 
-                                        analyzer = new ClassInfo(type);
+	                                        analyzer = new ClassInfo(type);
 
-                                        objects.Add(analyzer);
-                                        analyzer.NeedCoCreateClass = isCoCreatableClass;                                        
-                                        analyzer.NeedSingletonClass = isSingleTon;
+	                                        objects.Add(analyzer);
+	                                        analyzer.NeedCoCreateClass = isCoCreatableClass;                                        
+	                                        analyzer.NeedSingletonClass = isSingleTon;
 
-                                        analyzer.ObjectContext = objectContext;
-                                        analyzer.ApplicationID = appid;
-                                        analyzer.ProgID = progid;
-                                        analyzer.AppIDDescription = appiddesc;
-                                        analyzer.CLSID = clsid;
-                                    }
+	                                        analyzer.ObjectContext = objectContext;
+	                                        analyzer.ApplicationID = appid;
+	                                        analyzer.ProgID = progid;
+	                                        analyzer.AppIDDescription = appiddesc;
+	                                        analyzer.CLSID = clsid;
+	                                    }
 
-                                    isCoCreatableClass = false;
-                                    isSingleTon = false;
-                                    clsid = null;
-                                    appid = null;
-                                    appiddesc = null;
-                                    progid = null;
-                                    nameSpace = null;
-                                    assemblyPath = null;
-                                    typeName = null;
-                                    objectContext = null;
+	                                    isCoCreatableClass = false;
+	                                    isSingleTon = false;
+	                                    clsid = null;
+	                                    appid = null;
+	                                    appiddesc = null;
+	                                    progid = null;
+	                                    nameSpace = null;
+	                                    assemblyPath = null;
+	                                    typeName = null;
+	                                    objectContext = null;
                                     
-									break;
+										break;
 
-							}
+								}
 
-							break;
+								break;
 					
-						default:
-							break;
+							default:
+								break;
+						}
 					}
-				}
-                result = xmlReader.Read();
-			}       
-			stream.Close();
+	                result = xmlReader.Read();
+				}       
+			}
+			finally
+			{
+				stream.Close();
+			}
 		}      		
     }
     #endregion
