@@ -40,6 +40,22 @@ namespace Com2Dotnet.Example
 			base.RemoveAt(index);
 			OnChanged();
 		}
+
+		public override object this[int index]
+		{
+			get { return base[index]; }
+			set
+			{
+				base[index] = value;
+				OnChanged();
+			}
+		}
+
+		public override void Clear()
+		{
+			base.Clear();
+			OnChanged();
+		}
 	}
 
 	///<summary>
